@@ -30,14 +30,14 @@ namespace Crm2015SdkExtensions
                 tuple = new Tuple<string, EntityFilters>(entityName, entityFilters);
                 tupleAll = new Tuple<string, EntityFilters>(entityName, EntityFilters.All);
 
-                if (_entityMetadatas.TryGetValue(tuple, out var em))
+                if (_entityMetadatas.TryGetValue(tuple, out var cachedMetadata))
                 {
-                    return em;
+                    return cachedMetadata;
                 }
                 // Metadata fetched with all filters covers any narrower request, so it is reused.
-                if (_entityMetadatas.TryGetValue(tupleAll, out var em2))
+                if (_entityMetadatas.TryGetValue(tupleAll, out var cachedAllMetadata))
                 {
-                    return em2;
+                    return cachedAllMetadata;
                 }
 
                 var entityMetadata = organizationService.RetrieveEntity(entityName, entityFilters, false);
